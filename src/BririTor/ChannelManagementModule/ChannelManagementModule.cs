@@ -2,11 +2,10 @@ using BririTor.ChannelManagementModule.Controller;
 using BririTor.ChannelManagementModule.Presenter;
 using BririTor.ChannelManagementModule.View;
 using BririTor.Common.AppEvents;
-using BririTor.Common.Log;
 using BririTor.Common.MVPBase;
-using BririTor.Common.Views;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using System.Windows.Controls;
 
 namespace BririTor.ChannelManagementModule

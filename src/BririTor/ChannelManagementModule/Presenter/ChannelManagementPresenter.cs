@@ -8,10 +8,9 @@ using BririTor.Common.I18N;
 using BririTor.Common.MVPBase;
 using BririTor.Common.ViewModel;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.ObjectModel;
 using BririTor.Common.Extension;
-using BririTor.Common.Log;
 
 namespace BririTor.ChannelManagementModule.Presenter
 {

@@ -1,0 +1,12 @@
+namespace BririTor.Common.MVPInterface
+{
+    public interface IController
+    {
+        void Initialize();
+    }
+
+    public interface IView
+    {
+        object DataContext { set; }
+    }
+}
