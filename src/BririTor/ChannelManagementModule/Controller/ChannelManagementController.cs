@@ -433,13 +433,15 @@ namespace BririTor.ChannelManagementModule.Controller
         }
 
         /// <summary>
-        /// A reload reuses the current server's address, then starts the same refresh path used for
-        /// connecting.
+        /// A reload reuses the current server's address, user name and password, then starts the
+        /// same refresh path used for connecting.
         /// </summary>
         private void OnReadyToReloadChannelList(object payload)
         {
             ClearLNVRServerSettings();
             ChannelManagementPresenter.NewLNVRServerAddress = ChannelManagementPresenter.CurrentLNVRServerAddress;
+            ChannelManagementPresenter.NewLNVRServerUserName = ChannelManagementPresenter.CurrentLNVRServerUserName;
+            ChannelManagementPresenter.NewLNVRServerPassword = ChannelManagementPresenter.CurrentLNVRServerPassword;
             isReloadingChannelInfo = true;
             ChannelManagementPresenter.DisableChannelList = false;
             RefreshChannelInfoList();

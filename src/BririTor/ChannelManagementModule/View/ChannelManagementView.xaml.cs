@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using BririTor.ChannelManagementModule.Presenter;
 using BririTor.Common.I18N;
 using BririTor.Common.MVPInterface;
 using BririTor.Common.ViewModel;
@@ -17,13 +18,58 @@ namespace BririTor.ChannelManagementModule.View
             InitializeComponent();
         }
 
+        /// <summary>
+        /// The controller sets the presenter's commands after the presenter became the
+        /// DataContext, and setting them tells no binding, so each control reads its command when
+        /// it is used.
+        /// </summary>
+        private ChannelManagementPresenter Presenter
+        {
+            get { return (ChannelManagementPresenter)DataContext; }
+        }
+
         void OnListViewLoaded(object sender, RoutedEventArgs e)
         {
         }
 
         private void ChannelListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            
+            Presenter.ChannelSelectedCommand.Execute(e);
+        }
+
+        /// <summary>
+        /// Raised by the address box's text box once both its Text and the binding are current,
+        /// for a typed address and for one picked from the list alike.
+        /// </summary>
+        private void LNVRServerAddress_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            Presenter.LNVRServerInputNewOneCommand.Execute(e);
+            Presenter.LNVRServerSelectionChangedCommand.Execute(e);
+        }
+
+        private void ChangeLNVRServerButton_Click(object sender, RoutedEventArgs e)
+        {
+            Presenter.ChangeLNVRServerSettingWindowCommand.Execute(null);
+        }
+
+        private void ConfirmLNVRServerButton_Click(object sender, RoutedEventArgs e)
+        {
+            Presenter.ConfirmChangeLNVRServerCommand.Execute(Presenter.NewLNVRServerAddress);
+        }
+
+        private void CancelLNVRServerButton_Click(object sender, RoutedEventArgs e)
+        {
+            Presenter.CancelChangeLNVRServerCommand.Execute(null);
+        }
+
+        private void ReconnectButton_Click(object sender, RoutedEventArgs e)
+        {
+            Presenter.ReconnectToCurrentChannelCommand.Execute(ChannelListView.SelectedItem);
+        }
+
+        private void RefreshButton_Click(object sender, RoutedEventArgs e)
+        {
+            Presenter.RefreshChannelFromLNVRCommand.Execute(null);
         }
 
         /// <summary>
