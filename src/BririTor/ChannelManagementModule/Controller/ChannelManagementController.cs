@@ -267,7 +267,7 @@ namespace BririTor.ChannelManagementModule.Controller
         {
             //! Meaning: there is at least one item in the list and the input text in the input text area is corresponding to one of the valid item address
             //! the password and the username will be filled up automatically when the input is legal or item is selected from the list
-            if (ChannelManagementPresenter.NewLNVRServerAddress != null && !(ChannelManagementPresenter.NewLNVRServerAddress.Trim().Equals("")))
+            if (lnvrServerConnectionInfo != null && ChannelManagementPresenter.NewLNVRServerAddress != null && !(ChannelManagementPresenter.NewLNVRServerAddress.Trim().Equals("")))
             {
                 LNVRServer selectedItem = new LNVRServer();
                 foreach (LNVRServer item in lnvrServerConnectionInfo.LNVRServerList)
@@ -669,9 +669,10 @@ namespace BririTor.ChannelManagementModule.Controller
             if (File.Exists(lnvrServerConnectionInfoFileName))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(LNVRServerConnectionInfo));
+                FileStream file = null;
                 try
                 {
-                    FileStream file = new FileStream(lnvrServerConnectionInfoFileName, System.IO.FileMode.Open);
+                    file = new FileStream(lnvrServerConnectionInfoFileName, System.IO.FileMode.Open);
                     if (file == null)
                     {
                         return;
@@ -703,30 +704,43 @@ namespace BririTor.ChannelManagementModule.Controller
                 }
                 catch (Exception ex)
                 {
+                    if (file != null)
+                    {
+                        file.Close();
+                    }
                     BririTorLogger.Log(ex.Message, System.Diagnostics.TraceEventType.Error);
                 }
             }
             else
             {
+                FileStream file = null;
                 try
                 {
 
                     XmlSerializer serializer = new XmlSerializer(typeof(LNVRServerConnectionInfo));
-                    // With no history file yet, one is created that holds the current server.
-                    FileStream file = File.Open(lnvrServerConnectionInfoFileName, System.IO.FileMode.Create);
+                    // With no history file yet, one is created that holds the current server, or
+                    // an empty list while no server is current, since entries are matched by address.
+                    file = File.Open(lnvrServerConnectionInfoFileName, System.IO.FileMode.Create);
                     lnvrServerConnectionInfo = new LNVRServerConnectionInfo();
                     lnvrServerConnectionInfo.LNVRServerList = new List<LNVRServer>();
-                    LNVRServer lnvrServer = new LNVRServer();
-                    lnvrServer.Address = ChannelManagementPresenter.CurrentLNVRServerAddress;
-                    lnvrServer.UserName = ChannelManagementPresenter.CurrentLNVRServerUserName;
-                    lnvrServer.SetPlainPassword(ChannelManagementPresenter.CurrentLNVRServerPassword);
-                    lnvrServer.LastUpdated = System.DateTime.Now;
-                    lnvrServerConnectionInfo.LNVRServerList.Add(lnvrServer);
+                    if (ChannelManagementPresenter.CurrentLNVRServerAddress != null)
+                    {
+                        LNVRServer lnvrServer = new LNVRServer();
+                        lnvrServer.Address = ChannelManagementPresenter.CurrentLNVRServerAddress;
+                        lnvrServer.UserName = ChannelManagementPresenter.CurrentLNVRServerUserName;
+                        lnvrServer.SetPlainPassword(ChannelManagementPresenter.CurrentLNVRServerPassword);
+                        lnvrServer.LastUpdated = System.DateTime.Now;
+                        lnvrServerConnectionInfo.LNVRServerList.Add(lnvrServer);
+                    }
                     serializer.Serialize(file, lnvrServerConnectionInfo);
                     file.Close();
                 }
                 catch (Exception ex2)
                 {
+                    if (file != null)
+                    {
+                        file.Close();
+                    }
                     BririTorLogger.Log(ex2.Message, System.Diagnostics.TraceEventType.Error);
                 }
             }
@@ -799,10 +813,10 @@ namespace BririTor.ChannelManagementModule.Controller
             
             lnvrServerConnectionInfoFileName = applicationDataPath + lnvrServerConnectionInfoFileName;
 
+            FileStream serializationFile = null;
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(LNVRServerConnectionInfo));
-                FileStream serializationFile = null;
                 if (File.Exists(lnvrServerConnectionInfoFileName))
                 {
                     // Truncate empties the existing file, so the shorter new XML does not leave
@@ -818,6 +832,10 @@ namespace BririTor.ChannelManagementModule.Controller
             }
             catch (Exception ex3)
             {
+                if (serializationFile != null)
+                {
+                    serializationFile.Close();
+                }
                 BririTorLogger.Log(ex3.Message, System.Diagnostics.TraceEventType.Error);
             }
         }
