@@ -344,7 +344,7 @@ namespace BririTor.ChannelManagementModule.Controller
             bool? confirmed = payload as bool?;
             // true.Equals boxes the comparison. It is true only when the payload is a bool holding
             // true, so null, false or a payload of another type never refreshes.
-            if ((bool)true.Equals(confirmed))
+            if (true.Equals(confirmed))
             {
                 RefreshChannelInfoList();
             }
@@ -695,7 +695,7 @@ namespace BririTor.ChannelManagementModule.Controller
                         ChannelManagementPresenter.IntializeLNVRServerList(listToChannelManagement);
                         // The entry with the latest LastUpdated becomes the current connection, so
                         // the most recently used server is the one offered at startup.
-                        LNVRServer item2 = lnvrServerConnectionInfo.LNVRServerList.Cast<LNVRServer>().OrderBy(item => item.LastUpdated).Last<LNVRServer>();
+                        LNVRServer item2 = lnvrServerConnectionInfo.LNVRServerList.OrderBy(item => item.LastUpdated).Last();
                         ChannelManagementPresenter.CurrentLNVRServerAddress = item2.Address;
                         ChannelManagementPresenter.CurrentLNVRServerUserName = item2.UserName;
                         ChannelManagementPresenter.CurrentLNVRServerPassword = item2.GetPlainPassword();
@@ -751,12 +751,12 @@ namespace BririTor.ChannelManagementModule.Controller
             string lnvrServerConnectionInfoFileName;
             if (lnvrServerConnectionInfo != null && lnvrServerConnectionInfo.LNVRServerList.Count != 0)
             {
-                var result = from item in lnvrServerConnectionInfo.LNVRServerList.Cast<LNVRServer>()
+                var result = from item in lnvrServerConnectionInfo.LNVRServerList
                              where item.Address.Equals(ChannelManagementPresenter.CurrentLNVRServerAddress, StringComparison.OrdinalIgnoreCase)
                              select item;
-                if (result.Count<LNVRServer>() != 0)
+                if (result.Count() != 0)
                 {
-                    LNVRServer resultToBeUpdated = result.First<LNVRServer>();
+                    LNVRServer resultToBeUpdated = result.First();
                     resultToBeUpdated.UserName = ChannelManagementPresenter.CurrentLNVRServerUserName;
                     resultToBeUpdated.SetPlainPassword(ChannelManagementPresenter.CurrentLNVRServerPassword);
                     resultToBeUpdated.LastUpdated = System.DateTime.Now;
@@ -777,7 +777,7 @@ namespace BririTor.ChannelManagementModule.Controller
                 // update.
                 if (lnvrServerConnectionInfo.LNVRServerList.Count > lnvrServerHistoryCount)
                 {
-                    LNVRServer lnvrServer = lnvrServerConnectionInfo.LNVRServerList.Cast<LNVRServer>().OrderBy(item => item.LastUpdated).First<LNVRServer>();
+                    LNVRServer lnvrServer = lnvrServerConnectionInfo.LNVRServerList.OrderBy(item => item.LastUpdated).First();
                     lnvrServerConnectionInfo.LNVRServerList.Remove(lnvrServer);
                 }
             }
