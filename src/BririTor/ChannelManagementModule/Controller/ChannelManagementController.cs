@@ -593,9 +593,9 @@ namespace BririTor.ChannelManagementModule.Controller
             ShowCriticalMessage(e.Message);
         }
 
-        private void OnConnectingOver(object payload, RunWorkerCompletedEventArgs e)
+        private void OnConnectingOver(object sender, RunWorkerCompletedEventArgs e)
         {
-            BackgroundWorker worker = payload as BackgroundWorker;
+            BackgroundWorker worker = sender as BackgroundWorker;
             if (latestBackgroundWorker == worker)
             {
                 ChannelManagementPresenter.CanConfirmLNVRServerAddress = true;
@@ -695,10 +695,10 @@ namespace BririTor.ChannelManagementModule.Controller
                         ChannelManagementPresenter.IntializeLNVRServerList(listToChannelManagement);
                         // The entry with the latest LastUpdated becomes the current connection, so
                         // the most recently used server is the one offered at startup.
-                        LNVRServer item2 = lnvrServerConnectionInfo.LNVRServerList.OrderBy(item => item.LastUpdated).Last();
-                        ChannelManagementPresenter.CurrentLNVRServerAddress = item2.Address;
-                        ChannelManagementPresenter.CurrentLNVRServerUserName = item2.UserName;
-                        ChannelManagementPresenter.CurrentLNVRServerPassword = item2.GetPlainPassword();
+                        LNVRServer latestServer = lnvrServerConnectionInfo.LNVRServerList.OrderBy(item => item.LastUpdated).Last();
+                        ChannelManagementPresenter.CurrentLNVRServerAddress = latestServer.Address;
+                        ChannelManagementPresenter.CurrentLNVRServerUserName = latestServer.UserName;
+                        ChannelManagementPresenter.CurrentLNVRServerPassword = latestServer.GetPlainPassword();
                     }
                     file.Close();
                 }
@@ -735,13 +735,13 @@ namespace BririTor.ChannelManagementModule.Controller
                     serializer.Serialize(file, lnvrServerConnectionInfo);
                     file.Close();
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
                     if (file != null)
                     {
                         file.Close();
                     }
-                    BririTorLogger.Log(ex2.Message, System.Diagnostics.TraceEventType.Error);
+                    BririTorLogger.Log(ex.Message, System.Diagnostics.TraceEventType.Error);
                 }
             }
         }
@@ -830,13 +830,13 @@ namespace BririTor.ChannelManagementModule.Controller
                 serializer.Serialize(serializationFile, lnvrServerConnectionInfo);
                 serializationFile.Close();
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
                 if (serializationFile != null)
                 {
                     serializationFile.Close();
                 }
-                BririTorLogger.Log(ex3.Message, System.Diagnostics.TraceEventType.Error);
+                BririTorLogger.Log(ex.Message, System.Diagnostics.TraceEventType.Error);
             }
         }
 
